@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using RCWebViewDBLibrary.Models;
 using Reliable.BusinessDomains.NavigationTrees.TreeBuildingService;
@@ -24,13 +25,13 @@ namespace NavigationTrees.Tests
         }
 
         [Fact]
-        public void ReplacePersistedTreeItems_KeepsTheOldItems_WhenTheReplaceFails()
+        public void ReplacePersistedTreeItems_FailsAndKeepsTheOldItems_WhenTheReplaceFails()
         {
             Insert(new NavigationTree { Id = 1 });
             Replace(1, Item("Old"));
             TreeItem item = Item("New");
 
-            Replace(1, item, item);
+            Assert.ThrowsAny<Exception>(() => Replace(1, item, item));
 
             Assert.Equal("Old", Assert.Single(StoredItems(1)).Name);
         }

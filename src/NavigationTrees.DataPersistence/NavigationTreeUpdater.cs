@@ -44,6 +44,7 @@ namespace Reliable.DataPersistence.NavigationTrees
                         catch (Exception)
                         {
                             context.RollbackTransaction();
+                            throw;
                         }
                         finally
                         {
