@@ -34,7 +34,7 @@ namespace Reliable.DataPersistence.NavigationTrees
                                 ItemMnemonic = addedItem.ItemData.PointMnemonic,
                                 TreeId = addedItem.TreeId,
                                 Id = SequentialGuid.SequentialGuidGeneratorBase<SequentialGuid.SequentialSqlGuidGenerator>.Instance.NewGuid(),
-                                ParentId = string.IsNullOrEmpty(addedItem.ParentId) ? (Guid?) null : Guid.Parse(addedItem.ParentId),
+                                ParentId = string.IsNullOrEmpty(addedItem.ParentId) ? null : Guid.Parse(addedItem.ParentId),
                                 Type = addedItem.ItemData.PointType
                             };
 
@@ -82,7 +82,7 @@ namespace Reliable.DataPersistence.NavigationTrees
                     {
                         try
                         {
-                            var itemToUpdate = QueryTreeItem(context, updatedItem.TreeId, (updatedItem.ItemId == null) ? (string) null : updatedItem.ItemId.ToString());
+                            var itemToUpdate = QueryTreeItem(context, updatedItem.TreeId, updatedItem.ItemId?.ToString());
 
                             if (null != itemToUpdate)
                             {
@@ -93,7 +93,7 @@ namespace Reliable.DataPersistence.NavigationTrees
                                 itemToUpdate.UrlPath = updatedItem.ItemData.UrlPath;
                                 itemToUpdate.ItemMnemonic = updatedItem.ItemData.PointMnemonic;
 
-                                itemToUpdate.ParentId = string.IsNullOrEmpty(updatedItem.ParentId) ? (Guid?) null : Guid.Parse(updatedItem.ParentId);
+                                itemToUpdate.ParentId = string.IsNullOrEmpty(updatedItem.ParentId) ? null : Guid.Parse(updatedItem.ParentId);
                                 itemToUpdate.Type = updatedItem.ItemData.PointType;
 
                                 context.SaveChanges();

@@ -60,7 +60,7 @@ namespace RCWebViewDBLibrary
             Table<StorageTreeItem> treeItems = GetTable<StorageTreeItem>();
             List<StorageTreeItem> originals = treeItems.Where(item => item.TreeId == fromId).ToList();
             Dictionary<Guid, Guid> copyIds = originals.ToDictionary(item => item.Id, item => Guid.NewGuid());
-            Func<Guid?, Guid?> copyOf = id => id.HasValue ? copyIds[id.Value] : (Guid?)null;
+            Func<Guid?, Guid?> copyOf = id => id.HasValue ? copyIds[id.Value] : null;
 
             DeleteNavigationTreeItems(toId);
             treeItems.InsertAllOnSubmit(originals.Select(item => new StorageTreeItem

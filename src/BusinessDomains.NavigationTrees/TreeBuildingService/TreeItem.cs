@@ -65,7 +65,7 @@ namespace Reliable.BusinessDomains.NavigationTrees.TreeBuildingService
 
         private static Guid? ToGuid(string id)
         {
-            return string.IsNullOrEmpty(id) ? (Guid?)null : Guid.Parse(id);
+            return string.IsNullOrEmpty(id) ? null : Guid.Parse(id);
         }
     }
 }
