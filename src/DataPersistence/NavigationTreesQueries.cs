@@ -99,8 +99,6 @@ namespace Reliable.DataPersistence.NavigationTrees
                 return dataContext
                     .FetchTreeItems(treeId)
                     .ToList()
-                    .Select(treeItem => treeItem)
-                    .ToList()
                     .Select(item => new TreeBuildingService.TreeItem(item))
                     .ToList();
         }
@@ -159,8 +157,7 @@ namespace Reliable.DataPersistence.NavigationTrees
         {
             using (INavigationTreesDatabaseContext context = this.dataContext.GetContextForNewThread())
             {
-                int? siteId = context.Trees.Where(tree => tree.Id == treeId).Select(tree => tree.SiteId).Single();
-                return siteId == null ? null : siteId;
+                return context.Trees.Where(tree => tree.Id == treeId).Select(tree => tree.SiteId).Single();
             }
         }
 
@@ -191,8 +188,7 @@ namespace Reliable.DataPersistence.NavigationTrees
         private IQueryable<StorageTreeItem> GetItemsInRange(INavigationTreesDatabaseContext context, int navigationTreeId, string parentId, int startIndex, int numberOfItems)
         {
             IQueryable<StorageTreeItem> unorderedListing = this.QueryItems(context, navigationTreeId, parentId);
-            IQueryable<StorageTreeItem> listingAcccordingToIndex = unorderedListing.Skip(startIndex).Take(numberOfItems);
-            return listingAcccordingToIndex;
+            return unorderedListing.Skip(startIndex).Take(numberOfItems);
         }
 
         private List<TreeBuildingService.TreeItem> GetTreeItemRenderings(int navigationTreeId, Guid? parentId = null)
@@ -233,7 +229,7 @@ namespace Reliable.DataPersistence.NavigationTrees
 
                 if (!string.IsNullOrEmpty(parentId))
                 {
-                    Guid? parentGuid = string.IsNullOrEmpty(parentId) ? null : (Guid?)Guid.Parse(parentId);
+                    Guid? parentGuid = string.IsNullOrEmpty(parentId) ? null : Guid.Parse(parentId);
                     filteredTreeItems = context.TreeItems.Where(mapping => mapping.TreeId == navigationTreeId && mapping.ParentId != null && mapping.ParentId != parentGuid);
                 }
                 else
@@ -249,7 +245,7 @@ namespace Reliable.DataPersistence.NavigationTrees
         {
             if (!string.IsNullOrEmpty(parentId))
             {
-                Guid? parentGuid = string.IsNullOrEmpty(parentId) ? null : (Guid?)Guid.Parse(parentId);
+                Guid? parentGuid = string.IsNullOrEmpty(parentId) ? null : Guid.Parse(parentId);
                 return context.TreeItems.Where(mapEntry => mapEntry.TreeId == navigationTreeId && mapEntry.ParentId == parentGuid);
             }
             else
@@ -260,7 +256,7 @@ namespace Reliable.DataPersistence.NavigationTrees
 
         private IQueryable<StorageTreeItem> QueryItems(INavigationTreesDatabaseContext context, int navigationTreeId, string parentId)
         {
-            return QueryItemMappings(context, navigationTreeId, parentId).Select(mapping => mapping);
+            return QueryItemMappings(context, navigationTreeId, parentId);
         }
     }
 }
