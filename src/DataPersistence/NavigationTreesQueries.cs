@@ -12,7 +12,7 @@ using TreeBuildingService = Reliable.BusinessDomains.NavigationTrees.TreeBuildin
 namespace Reliable.DataPersistence.NavigationTrees
 {
     /// <summary>
-    /// Provides our basic queries which fetch item models form the database.
+    /// Provides our basic queries which fetch item models from the database.
     /// </summary>
     public class NavigationTreesQueries : ICachedNavigationTreeAccessor, INavigationTreeItemsProvider, INavigationTreeIdsProvider, IClientTreeBuildingItemsSource
     {
@@ -21,7 +21,7 @@ namespace Reliable.DataPersistence.NavigationTrees
         private readonly IJsonDeserializer jsonDeserializer;
 
         /// <summary>
-        /// COnstructs an instance of the <see cref="NavigationTreesQueries" /> class.
+        /// Constructs an instance of the <see cref="NavigationTreesQueries" /> class.
         /// </summary>
         /// <param name="dataContext">The database context from which we will draw our queries.</param>
         /// <param name="jsonDeserializer">The service used to deserialize JSON strings.</param>
@@ -44,12 +44,12 @@ namespace Reliable.DataPersistence.NavigationTrees
             {
                 using (INavigationTreesDatabaseContext dataContext = this.dataContext.GetContextForNewThread())
                 {
-                    string serializedCachedTeee = dataContext.Trees.SingleOrDefault(t => t.Id == treeId)?.Data;
+                    string serializedCachedTree = dataContext.Trees.SingleOrDefault(t => t.Id == treeId)?.Data;
 
-                    if (string.IsNullOrEmpty(serializedCachedTeee))
-                        return serializedCachedTeee is null ? null : Array.Empty<CachedItemData>();
+                    if (string.IsNullOrEmpty(serializedCachedTree))
+                        return serializedCachedTree is null ? null : Array.Empty<CachedItemData>();
 
-                    return this.jsonDeserializer.DeserializeObject<IEnumerable<CachedItemData>>(serializedCachedTeee);
+                    return this.jsonDeserializer.DeserializeObject<IEnumerable<CachedItemData>>(serializedCachedTree);
                 }
             });
         }
@@ -75,10 +75,10 @@ namespace Reliable.DataPersistence.NavigationTrees
         {
             using (INavigationTreesDatabaseContext context = this.dataContext.GetContextForNewThread())
             {
-                IEnumerable<IGrouping<string, TreeBuildingService.TreeItem>> treeItemGroupedByParentIde = context.FetchTreeItems(treeId, false).Select(treeItem => new TreeBuildingService.TreeItem(treeItem)).ToList().GroupBy(x => x.ParentId);
+                IEnumerable<IGrouping<string, TreeBuildingService.TreeItem>> treeItemsGroupedByParentId = context.FetchTreeItems(treeId, false).Select(treeItem => new TreeBuildingService.TreeItem(treeItem)).ToList().GroupBy(x => x.ParentId);
                 Dictionary<string, List<TreeBuildingService.TreeItem>> nonRootLevelTreeItems = new Dictionary<string, List<TreeBuildingService.TreeItem>>();
 
-                foreach (IGrouping<string, TreeBuildingService.TreeItem> grouping in treeItemGroupedByParentIde)
+                foreach (IGrouping<string, TreeBuildingService.TreeItem> grouping in treeItemsGroupedByParentId)
                 {
                     nonRootLevelTreeItems.Add(grouping.Key, grouping.ToList());
                 }
@@ -88,7 +88,7 @@ namespace Reliable.DataPersistence.NavigationTrees
         }
 
         /// <summary>
-        /// Gets al the root level tree item for the request tree.
+        /// Gets all the root level tree item for the request tree.
         /// </summary>
         /// <param name="treeId">The ID of the tree to search.</param>
         /// <returns>A list of tree items.</returns>
